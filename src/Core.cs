@@ -198,7 +198,6 @@ namespace Zenvatro
             Application.SetCompatibleTextRenderingDefault(false);
             Core.frm = new Form();
             Core.frm.SuspendLayout();
-            Core.frm.ClientSize = new Size((int)param.Width, (int)param.Height);
             Core.frm.MaximizeBox = param.MaximamBox;
             Core.frm.MinimizeBox = param.MinimamBox;
             // A fixed border stops resizing with the mouse. Maximizing is handled in frm_Resize.
@@ -221,6 +220,8 @@ namespace Zenvatro
                 Cursor.Hide();
             }
             Core.frm.ResumeLayout(false);
+            // Set after the layout resumes, so that font auto-scaling does not change the client size.
+            Core.frm.ClientSize = new Size((int)param.Width, (int)param.Height);
             // The window is shown and pumped before DG.Initialize, so the device is created on a
             // visible window.
             Core.frm.Show();

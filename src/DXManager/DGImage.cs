@@ -147,6 +147,7 @@ namespace Zenvatro.DXManager
 				// texture row pitch equals the bitmap stride.
 				ds.WriteRange(bitmapData.Scan0, bitmapData.Stride * bitmapData.Height);
 				ds.Dispose();
+				tex.UnlockRectangle(0);
 				Source.UnlockBits(bitmapData);
 				return tex;
 			}
@@ -174,6 +175,7 @@ namespace Zenvatro.DXManager
 				tex.LockRectangle(0, SharpDX.Direct3D9.LockFlags.Discard, out ds);
 				ds.WriteRange(bmpdata.Scan0, bmpdata.Stride * bmpdata.Height);
 				ds.Dispose();
+				tex.UnlockRectangle(0);
 				Source.UnlockBits(bmpdata);
 				return tex;
 			}

@@ -150,7 +150,7 @@ namespace Zenvatro.DXManager
                         }
                     }
                 }
-            if (_enableEndKey) Key(Zenvatro.DXManager.Key.Escape);
+            if (_enableEndKey && Key(SharpDX.DirectInput.Key.Escape)) Core.EndFlag = true;
         }
 
         /// <summary>キーが押されているかチェックする。</summary>
