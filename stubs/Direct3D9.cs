@@ -121,6 +121,8 @@ namespace SharpDX.Direct3D9
                         graphics.FillPolygon(brush, new[] { corners[0], corners[1], corners[3], corners[2] });
                     return;
                 }
+                // Direct3D does not draw a texture that is still locked.
+                if (texture.Locked != null) return;
                 Bitmap image = texture.Image;
                 RectangleF source = RectangleF.FromLTRB(read(0, 20) * image.Width, read(0, 24) * image.Height, read(3, 20) * image.Width, read(3, 24) * image.Height);
                 using (ImageAttributes attributes = new ImageAttributes())
@@ -171,7 +173,7 @@ namespace SharpDX.Direct3D9
     public class Texture : BaseTexture
     {
         internal readonly Bitmap Image;
-        private BitmapData locked;
+        internal BitmapData Locked;
 
         public Texture(Device device, int width, int height, int levelCount, Usage usage, Format format, Pool pool)
         {
@@ -180,14 +182,15 @@ namespace SharpDX.Direct3D9
 
         public DataRectangle LockRectangle(int level, LockFlags flags, out DataStream stream)
         {
-            locked = Image.LockBits(new Rectangle(0, 0, Image.Width, Image.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
-            stream = new DataStream(locked.Scan0, locked.Stride * locked.Height, true, true);
-            return new DataRectangle(locked.Scan0, locked.Stride);
+            Locked = Image.LockBits(new Rectangle(0, 0, Image.Width, Image.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
+            stream = new DataStream(Locked.Scan0, Locked.Stride * Locked.Height, true, true);
+            return new DataRectangle(Locked.Scan0, Locked.Stride);
         }
 
         public void UnlockRectangle(int level)
         {
-            Image.UnlockBits(locked);
+            Image.UnlockBits(Locked);
+            Locked = null;
         }
 
         public SurfaceDescription GetLevelDescription(int level)
