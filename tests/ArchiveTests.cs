@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 using Zenvatro.FileManger;
 
@@ -24,11 +25,11 @@ public class ArchiveTests
     }
 
     [Fact]
-    public void ArchiveRoundTripsNestedFolders()
+    public async Task ArchiveRoundTripsNestedFolders()
     {
         string root = Devices.TempFolder();
         List<int> maxima = new List<int>(), progress = new List<int>();
-        Combiner.CombineAnsyc(Tree(root), Path.Combine(root, "all.zenvatro"), maxima.Add, progress.Add).Wait();
+        await Combiner.CombineAnsyc(Tree(root), Path.Combine(root, "all.zenvatro"), maxima.Add, progress.Add);
         Assert.Equal(new[] { 7, 6 }, maxima);
         Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7, 1, 3, 6 }, progress);
         using (SplitItemCollection items = new SplitItemCollection(Path.Combine(root, "all.zenvatro")))
@@ -46,7 +47,7 @@ public class ArchiveTests
             Assert.Equal(7, items.InnerArray.Length);
             string output = Devices.TempFolder();
             Environment.CurrentDirectory = output;
-            try { Combiner.DecombineAnsyc(items, i => { }, i => { }).Wait(); }
+            try { await Combiner.DecombineAnsyc(items, i => { }, i => { }); }
             finally { Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory; }
             Assert.Equal("CCC", File.ReadAllText(Path.Combine(output, "sub", "deep", "c.txt")));
             Assert.Equal("BB", File.ReadAllText(Path.Combine(output, "sub", "b.txt")));
