@@ -14,7 +14,7 @@ using Zenvatro.Generic;
 public class StartRun
 {
     public int Frame, StartCalls, StartFrame, Calcs, Draws, InactiveCalcs = -1, InactiveDraws, Fps, ExecutionCounter;
-    public bool EscapeIgnored;
+    public bool EscapeIgnored, MusicPlaying;
     public string Title;
     public Size ClientSize;
     public Bitmap Logo, Faded;
@@ -59,6 +59,9 @@ public class StartRun
         ClientSize = Window.ClientSize;
         Graphic = GR.Data[0];
         Sound = SE.Data[0];
+        BGM.Number = 0;
+        BGM.Play();
+        MusicPlaying = BGM.Playing;
         Core.Calc = Calc;
         Core.Draw = Draw;
         Devices.Raise(Window, "OnDeactivate", EventArgs.Empty);
@@ -124,6 +127,7 @@ public class StartTests : IClassFixture<StartRun>
         Assert.Equal(Color.Black.ToArgb(), run.Logo.GetPixel(134, 240).ToArgb());
         Assert.Equal(Color.Black.ToArgb(), run.Logo.GetPixel(319, 180).ToArgb());
         Assert.Equal(Color.Black.ToArgb(), run.Faded.GetPixel(319, 240).ToArgb());
+        Assert.True(run.MusicPlaying);
         Assert.Equal(1, run.StartCalls);
         Assert.InRange(run.StartFrame, 150, 160);
         Assert.Equal(32, run.Graphic.iW);
@@ -137,6 +141,7 @@ public class StartTests : IClassFixture<StartRun>
         Assert.True(run.Graphic.Tex.IsDisposed);
         Assert.True(((SharpDX.DisposeBase)Devices.Field(typeof(DSSound), "se", run.Sound)).IsDisposed);
         Assert.True(run.Window.IsDisposed);
+        Assert.False(BGM.Playing);
     }
 
     [Fact]
