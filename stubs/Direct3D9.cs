@@ -17,7 +17,7 @@ namespace SharpDX.Direct3D9
     [Flags] public enum CreateFlags { Multithreaded = 0x4, HardwareVertexProcessing = 0x40 }
     public enum Format { A8R8G8B8 = 21, X8R8G8B8 = 22 }
     public enum SwapEffect { Discard = 1 }
-    [Flags] public enum PresentInterval { Default = 0, One = 1, Immediate = int.MinValue }
+    [Flags] public enum PresentInterval { One = 1, Immediate = int.MinValue }
     [Flags] public enum Usage { None = 0, RenderTarget = 1 }
     public enum Pool { Default = 0, Managed = 1 }
     [Flags] public enum LockFlags { None = 0, Discard = 0x2000 }

@@ -7,12 +7,12 @@ using System.Windows.Forms;
 
 namespace SharpDX.DirectInput
 {
-    [Flags] public enum CooperativeLevel { Exclusive = 1, NonExclusive = 2, Foreground = 4, Background = 8 }
-    public enum DeviceAxisMode { Absolute = 0, Relative = 1 }
+    [Flags] public enum CooperativeLevel { NonExclusive = 2, Foreground = 4 }
+    public enum DeviceAxisMode { Absolute = 0 }
     public enum DeviceType { Joystick = 20, Gamepad = 21 }
     public enum DeviceEnumerationFlags { AttachedOnly = 1 }
     /// <summary>Scan codes, named as System.Windows.Forms.Keys names them.</summary>
-    public enum Key { Escape = 1, Return = 28, Z = 44, X = 45, Space = 57, Up = 200, Left = 203, Right = 205, Down = 208 }
+    public enum Key { Escape = 1 }
 
     public class DeviceInstance
     {
@@ -65,7 +65,7 @@ namespace SharpDX.DirectInput
 
     public class KeyboardState
     {
-        internal readonly HashSet<Key> Pressed;
+        private readonly HashSet<Key> Pressed;
 
         internal KeyboardState(IEnumerable<Key> pressed) { Pressed = new HashSet<Key>(pressed); }
 

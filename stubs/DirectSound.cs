@@ -8,7 +8,7 @@ using SharpDX.Multimedia;
 
 namespace SharpDX.DirectSound
 {
-    public enum CooperativeLevel { Normal = 1, Priority = 2 }
+    public enum CooperativeLevel { Priority = 2 }
     [Flags] public enum BufferFlags { ControlPan = 0x40, ControlVolume = 0x80, GlobalFocus = 0x8000, GetCurrentPosition2 = 0x10000 }
     [Flags] public enum PlayFlags { None = 0, Looping = 1 }
     [Flags] public enum LockFlags { None = 0 }

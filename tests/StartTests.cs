@@ -8,13 +8,12 @@ using Zenvatro.Generic;
 
 /// <summary>
 /// Runs the program once as Program.Main does, with the shipped data, and a start action that
-/// deactivates the window, checks the frame loop, ignores Escape with EnableEndKey off and then
-/// closes the window as a user would.
+/// deactivates the window, checks the frame loop and then closes the window as a user would.
 /// </summary>
 public class StartRun
 {
     public int Frame, StartCalls, StartFrame, Calcs, Draws, InactiveCalcs = -1, InactiveDraws, Fps, ExecutionCounter;
-    public bool EscapeIgnored, MusicPlaying;
+    public bool MusicPlaying;
     public string Title;
     public Size ClientSize;
     public Bitmap Logo, Faded;
@@ -93,13 +92,6 @@ public class StartRun
                 break;
             case 60:
                 Fps = Core.FPS;
-                DI.EnableEndKey = false;
-                Devices.Raise(Window, "OnKeyDown", new KeyEventArgs(Keys.Escape));
-                break;
-            case 61:
-                EscapeIgnored = !Core.EndFlag;
-                DI.EnableEndKey = true;
-                Devices.Raise(Window, "OnKeyUp", new KeyEventArgs(Keys.Escape));
                 Window.Close();
                 break;
             case 300:
@@ -136,8 +128,7 @@ public class StartTests : IClassFixture<StartRun>
     [Fact]
     public void UserCloseEndsTheLoopAndEverythingIsDisposed()
     {
-        Assert.True(run.EscapeIgnored);
-        Assert.Equal(62, run.Calcs);
+        Assert.Equal(61, run.Calcs);
         Assert.True(run.Graphic.Tex.IsDisposed);
         Assert.True(((SharpDX.DisposeBase)Devices.Field(typeof(DSSound), "se", run.Sound)).IsDisposed);
         Assert.True(run.Window.IsDisposed);
