@@ -129,7 +129,14 @@ namespace SharpDX.Direct3D9
                 {
                     // The diffuse colour and alpha multiply the texture's.
                     attributes.SetColorMatrix(new ColorMatrix { Matrix00 = color.R / 255f, Matrix11 = color.G / 255f, Matrix22 = color.B / 255f, Matrix33 = color.A / 255f });
-                    graphics.DrawImage(image, new[] { corners[0], corners[1], corners[2] }, source, GraphicsUnit.Pixel, attributes);
+                    // libgdiplus takes only the corner of the source in the parallelogram overload and
+                    // does not enlarge in the rectangle one, so the source is drawn at its own size and
+                    // the transform carries it onto the quad.
+                    Rectangle area = Rectangle.Round(new RectangleF(PointF.Empty, source.Size));
+                    using (Matrix transform = new Matrix(area, new[] { corners[0], corners[1], corners[2] }))
+                        graphics.Transform = transform;
+                    graphics.DrawImage(image, area, source.X, source.Y, source.Width, source.Height, GraphicsUnit.Pixel, attributes);
+                    graphics.ResetTransform();
                 }
             }
             finally

@@ -66,13 +66,15 @@ public class ArchiveTests
         Combiner.Combine(items, stream, i => { }, i => { });
         File.WriteAllText(Path.Combine(output, "a.txt"), "old");
         List<int> progress = new List<int>();
+        int max = 0;
         Environment.CurrentDirectory = output;
-        try { Combiner.Decombine(new SplitItemCollection(stream, false).InnerArray, i => { }, progress.Add); }
+        try { Combiner.Decombine(new SplitItemCollection(stream, false).InnerArray, i => max = i, progress.Add); }
         finally { Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory; }
         Assert.Equal("old", File.ReadAllText(Path.Combine(output, "a.txt")));
         Assert.False(File.Exists(outside));
         Assert.True(Directory.Exists(Path.Combine(output, "sub")));
         Assert.Equal(new[] { 1, 2, 3, 4 }, progress);
+        Assert.Equal(max, progress.Last());
     }
 
     [Fact]

@@ -109,7 +109,7 @@ namespace Zenvatro.FileManger
         public static void Decombine(SplitItemCollection source, Action<int> maxSet, Action<int> progress)
         {
             int prg = 0;
-            maxSet(source.Length);
+            maxSet(source.Count(item => !item.IsDirectryEnd));
             foreach (var item in source.Where(item => item.IsDirectory && !item.IsDirectryEnd))
             {
                 if (IsInsideBase(item.InnerPath))
@@ -147,7 +147,7 @@ namespace Zenvatro.FileManger
         public static void Decombine(SplitItem[] source, Action<int> maxSet, Action<int> progress)
         {
             int prg = 0;
-            maxSet(source.Length);
+            maxSet(source.Count(item => !item.IsDirectryEnd));
             foreach (var item in source.Where(item => item.IsDirectory && !item.IsDirectryEnd))
             {
                 if (IsInsideBase(item.InnerPath))
