@@ -102,6 +102,9 @@ public class ArchiveTests
         source.Position = 0;
         Assert.Equal(18, part.Reseek());
         Assert.Equal(28, part.ReadByte());
+        Assert.Equal(19, part.Position);
+        part.WriteByte(7);
+        Assert.Equal(20, part.Position);
         part.Position = 0;
         Assert.Equal(10, source.Position);
         Assert.Equal(20, part.Length);

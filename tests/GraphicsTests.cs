@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using Xunit;
 using Zenvatro.DXManager;
 
@@ -59,7 +61,7 @@ public class GraphicsTests
     [Fact]
     public void ImagesComeFromFilesCharactersAndSizes()
     {
-        Devices.Start();
+        Form form = Devices.Start();
         string path = Path.Combine(Devices.TempFolder(), "image.png");
         File.WriteAllBytes(path, Devices.Png(12, 7).ToArray());
         DGImage file = new DGImage(path);
@@ -71,7 +73,15 @@ public class GraphicsTests
         Assert.Equal(32, edged.Tex.GetLevelDescription(0).Width);
         DGImage.SetFont(FontFamily.GenericSansSerif.Name, FontStyle.Bold, false);
         DGImage plain = new DGImage('B', (byte)8);
-        DG.Draw2D(plain, 0, 0, plain.iW, plain.iH, 50, 50, -1);
+        DG.Clear(unchecked((int)0xFF000000));
+        DG.Draw2D(plain, 0, 0, 16, 20, 50, 50, 64, 80, -1);
+        DG.Present();
+        // The character is drawn white over the 64x80 area centred at (50, 50).
+        using (Bitmap shot = new Bitmap(64, 80))
+        {
+            using (Graphics g = Graphics.FromImage(shot)) g.CopyFromScreen(form.PointToScreen(new Point(18, 10)), Point.Empty, shot.Size);
+            Assert.Contains(Enumerable.Range(0, 64 * 80), i => shot.GetPixel(i % 64, i / 64).R > 128);
+        }
         DGImage empty = new DGImage(8, 4);
         Assert.Equal(new[] { 8, 4 }, new[] { empty.iW, empty.iH });
         file.Dispose();
@@ -98,6 +108,7 @@ public class GraphicsTests
         Matrix3 s = Matrix3.Scaling(2, 3) * Matrix3.Translation(4, 5);
         Assert.Equal(new[] { 2f, 0f, 0f, 3f, 4f, 5f }, new[] { s.R1C1, s.R1C2, s.R2C1, s.R2C2, s.R3C1, s.R3C2 });
         Assert.False(m.Equals(Matrix3.Identity()));
+        Assert.False(m.Equals("matrix"));
         Assert.Equal("[ 2.000  0.000  0.000]\n[ 0.000  3.000  0.000]\n[ 4.000  5.000  1.000]", s.ToString());
     }
 

@@ -74,7 +74,7 @@ public class SoundTests
     }
 
     /// <summary>
-    /// Two 0.6 s tracks: the first stops at its end, the second loops to its start.
+    /// A 1.2 s track that stops at its end, then a 0.6 s track that loops to its start.
     /// </summary>
     [Fact]
     public void TrackLoopsUnlessItsLoopPointIsItsEnd()
@@ -82,12 +82,12 @@ public class SoundTests
         Devices.Start();
         string folder = Devices.TempFolder();
         const int length = 105840;
-        File.WriteAllBytes(Path.Combine(folder, "bgm"), new byte[length * 2]);
+        File.WriteAllBytes(Path.Combine(folder, "bgm"), new byte[length * 3]);
         using (BinaryWriter writer = new BinaryWriter(File.Create(Path.Combine(folder, "bgmd"))))
         {
             writer.Write(2);
             writer.Write("tracks");
-            writer.Write(length); writer.Write(length); writer.Write("once");
+            writer.Write(length * 2); writer.Write(length * 2); writer.Write("once");
             writer.Write(length); writer.Write(0); writer.Write("loop");
         }
         DSBGM bgm = new DSBGM(Path.Combine(folder, "bgm"), Path.Combine(folder, "bgmd"));
@@ -97,7 +97,11 @@ public class SoundTests
         while (bgm.Playing && clock.ElapsedMilliseconds < 3000) Thread.Sleep(10);
         Assert.False(bgm.Playing);
         Assert.False(bgm.Looped);
-        Assert.InRange(clock.ElapsedMilliseconds, 400, 1500);
+        Assert.InRange(clock.ElapsedMilliseconds, 1200, 2000);
+        // Played again after it stopped by itself, it plays through once more.
+        bgm.Play();
+        Thread.Sleep(700);
+        Assert.True(bgm.Playing);
         bgm.LoadBGM(1, 0, 0, length);
         bgm.Play();
         Thread.Sleep(1500);

@@ -109,6 +109,7 @@ namespace Zenvatro.DXManager
 			else
 				g.Clear(Color.FromArgb(0, 255, 255, 255));
 			g.FillPath(Brushes.White, d);
+			g.Dispose();
 			d.Dispose();
 			this.iH = bmp.Height / FontRaito;
 			this.iW = bmp.Width / FontRaito;
@@ -142,10 +143,14 @@ namespace Zenvatro.DXManager
 
 				SharpDX.Direct3D9.Texture tex = new SharpDX.Direct3D9.Texture(DGImage.dev, Source.Width, Source.Height, 1, SharpDX.Direct3D9.Usage.None, SharpDX.Direct3D9.Format.A8R8G8B8, SharpDX.Direct3D9.Pool.Managed);
 				SharpDX.DataStream ds;
-				tex.LockRectangle(0, SharpDX.Direct3D9.LockFlags.Discard, out ds);
-				// The whole Stride * Height block is written as one range, which assumes the
-				// texture row pitch equals the bitmap stride.
-				ds.WriteRange(bitmapData.Scan0, bitmapData.Stride * bitmapData.Height);
+				SharpDX.DataRectangle rect = tex.LockRectangle(0, SharpDX.Direct3D9.LockFlags.Discard, out ds);
+				// Each row is written at its own texture row pitch, which may be wider than the
+				// bitmap stride.
+				for (int y = 0; y < bitmapData.Height; y++)
+				{
+					ds.Position = (long)y * rect.Pitch;
+					ds.WriteRange(bitmapData.Scan0 + y * bitmapData.Stride, bitmapData.Stride);
+				}
 				ds.Dispose();
 				tex.UnlockRectangle(0);
 				Source.UnlockBits(bitmapData);
@@ -172,8 +177,12 @@ namespace Zenvatro.DXManager
 					}
 				}
 				SharpDX.DataStream ds;
-				tex.LockRectangle(0, SharpDX.Direct3D9.LockFlags.Discard, out ds);
-				ds.WriteRange(bmpdata.Scan0, bmpdata.Stride * bmpdata.Height);
+				SharpDX.DataRectangle rect = tex.LockRectangle(0, SharpDX.Direct3D9.LockFlags.Discard, out ds);
+				for (int y = 0; y < bmpdata.Height; y++)
+				{
+					ds.Position = (long)y * rect.Pitch;
+					ds.WriteRange(bmpdata.Scan0 + y * bmpdata.Stride, bmpdata.Stride);
+				}
 				ds.Dispose();
 				tex.UnlockRectangle(0);
 				Source.UnlockBits(bmpdata);

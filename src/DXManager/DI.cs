@@ -212,14 +212,15 @@ namespace Zenvatro.DXManager
         }
 
         /// <summary>
-        /// Only unacquires and disposes the devices. The static fields keep their references, so
-        /// Initialize must run again before any further use.
+        /// Only unacquires and disposes the devices and DirectInput. The static fields keep their
+        /// references, so Initialize must run again before any further use.
         /// </summary>
         internal static void Dispose()
         {
             if (keyboard != null) { keyboard.Unacquire(); keyboard.Dispose(); }
             if (mouse != null) { mouse.Unacquire(); mouse.Dispose(); }
             if (pad != null) { pad.Unacquire(); pad.Dispose(); }
+            if (dInput != null) dInput.Dispose();
         }
 
         /// <summary>ゲームパッドが生成されているかを取得する。</summary>
@@ -246,6 +247,7 @@ namespace Zenvatro.DXManager
             //あれば再設定
             if (_padExist)
             {
+                if (pad != null) pad.Dispose();
                 pad = new Joystick(dInput, PadID);
                 pad.Properties.AxisMode = DeviceAxisMode.Absolute;
                 pad.Properties.BufferSize = 128;

@@ -97,6 +97,7 @@ namespace Zenvatro.DXManager
 			// _Playing is cleared first so the old refill task leaves its loop. Wait for it before
 			// the buffer is replaced.
 			if (pMove != null) { pMove.Wait(); }
+			if (_music != null) { _music.Dispose(); }
 			_volume = 100;
 			_music = new SecondarySoundBuffer(dev, new SoundBufferDescription() { Format = W, Flags = BufferFlags.GetCurrentPosition2 | BufferFlags.GlobalFocus | BufferFlags.ControlPan | BufferFlags.ControlVolume, BufferBytes = b_Size });
 			// Result is in hundredths of a decibel, with 0 as full. Volume 50 and BGMVol 80 give
@@ -118,6 +119,7 @@ namespace Zenvatro.DXManager
 			StopFlag = false;
 			try { _music.Stop(); } catch { }
 			if (pMove != null) { pMove.Wait(); }
+			if (_music != null) { _music.Dispose(); }
 			_volume = 100;
 			_music = new SecondarySoundBuffer(dev, new SoundBufferDescription() { Format = W, Flags = BufferFlags.GetCurrentPosition2 | BufferFlags.GlobalFocus | BufferFlags.ControlPan | BufferFlags.ControlVolume, BufferBytes = b_Size });
 			_music.Volume = (int)((double)(10000 - ((100 - _volume) * (100 - _volume))) * (10000 - ((100 - DS.BGMVol) * (100 - DS.BGMVol))) / 10000) - 10000;
@@ -160,6 +162,7 @@ namespace Zenvatro.DXManager
 			if (!BGMExist) { return; }
 			if (_Playing) { return; }
 			FirstBlock = true;
+			StopFlag = false;
 			_Playing = true;
 			pPoint = bPoint;
 			StrBGM.Seek(pPoint, SeekOrigin.Begin);
@@ -213,7 +216,7 @@ namespace Zenvatro.DXManager
 			set
 			{
 				_volume = value <= 100 ? 0 <= value ? value : 0 : 100;
-				if (!BGMExist) { return; }
+				if (!BGMExist || _music == null) { return; }
 				_music.Volume = (int)((double)(10000 - ((100 - _volume) * (100 - _volume))) * (10000 - ((100 - DS.BGMVol) * (100 - DS.BGMVol))) / 10000) - 10000;
 			}
 		}
@@ -284,11 +287,12 @@ namespace Zenvatro.DXManager
 				int endLoc = b_Half - (pPoint - ePoint);
 				StrBGM.Read(data, 0, endLoc);
 				// When the end equals the loop point, the track does not loop. The unread rest
-				// stays zero, and Move stops at the next half boundary.
+				// stays zero; the next pass reads nothing and writes a silent half, and Move stops
+				// when the cursor reaches it, after the last bytes have played.
 				if (ePoint == lPoint)
 				{
-					StopFlag = true;
-					pPoint = bPoint;
+					StopFlag = endLoc == 0;
+					pPoint = StopFlag ? bPoint : ePoint;
 				}
 				else
 				{

@@ -39,7 +39,7 @@ namespace Zenvatro.DXManager {
         /// </summary>
         /// <param name="FileName">wav file. PCM, 44.1KHz, 16bit-stereo (CD quality) only.</param>
 
-        public DSSound(string FileName) : this(new System.IO.FileStream(FileName, System.IO.FileMode.Open)) {
+        public DSSound(string FileName) : this(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(FileName))) {
         }
 
         /// <summary>

@@ -198,11 +198,9 @@ namespace Zenvatro.DXManager
         /// </summary>
         public override bool Equals(object obj)
         {
-            if (ReferenceEquals(obj, null))
+            if (!(obj is Matrix3))
                 return false;
 
-            // A non-Matrix3 argument makes this unboxing cast throw InvalidCastException instead
-            // of returning false.
             Matrix3 matrix33 = (Matrix3)obj;
             if (!ReferenceEquals(matrix33, null))
                 return this.Equals(matrix33);

@@ -126,7 +126,7 @@ namespace Zenvatro.FileManger
             // Reads are cut off at the window's end using the base stream's current position:
             // begin 100, length 50, base at 140, count 20 reads 10. If another user has moved the
             // base stream, this bound is computed from that position.
-            int tmp = _base.Read(buffer, offset, ((_base.Position + count) < (_begin + _length)) ? count : (int)(((_begin + _length) - _base.Position)));
+            int tmp = _base.Read(buffer, offset, ((_base.Position + count) < (_begin + _length)) ? count : Math.Max(0, (int)(((_begin + _length) - _base.Position))));
             _position += tmp;
             return tmp;
         }
@@ -154,8 +154,10 @@ namespace Zenvatro.FileManger
         /// </returns>
         public override int ReadByte()
         {
-            // Reads a byte only inside the window, but _position is not advanced.
-            return (_base.Position < (_begin + _length)) ? _base.ReadByte() : -1;
+            // Reads a byte only inside the window, and advances _position past it.
+            int value = (_base.Position < (_begin + _length)) ? _base.ReadByte() : -1;
+            if (value != -1) _position++;
+            return value;
         }
         /// <summary>
         /// 現在のストリームの現在位置にバイトを書き込み、ストリーム内の現在位置を 1 バイト進めます。
@@ -164,6 +166,7 @@ namespace Zenvatro.FileManger
         public override void WriteByte(byte value)
         {
             _base.WriteByte(value);
+            _position++;
             // Unlike Write, a single byte written at the end grows the window's length to cover
             // it.
             if (_base.Position > (_begin + _length)) _length = _base.Position - _begin;

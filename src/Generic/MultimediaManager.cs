@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using Zenvatro.DXManager;
 using Zenvatro.FileManger;
@@ -71,7 +72,7 @@ namespace Zenvatro.Generic
                     // Parallel.Invoke blocks until all three actions finish. Each one adds 1, so
                     // the counter goes from 71 to 74, and the next frame continues past the check
                     // on line 298. The third action only advances the counter.
-                    Parallel.Invoke(() => { GR.Load(); cnt++; }, () => { SE.Load(); cnt++; }, () => { cnt++; });
+                    Parallel.Invoke(() => { GR.Load(); Interlocked.Increment(ref cnt); }, () => { SE.Load(); Interlocked.Increment(ref cnt); }, () => { Interlocked.Increment(ref cnt); });
                     DI.EnableEndKey = false;
                     return;
                 }
@@ -105,7 +106,7 @@ namespace Zenvatro.Generic
                 DG.Draw2D(logoImage, 47, 070, 22, 22, cX - 127 + dA * 127, cY + 023, Color0);
                 DG.Draw2D(logoImage, 70, 070, 22, 22, cX - 104 + dA * 104, cY + 023, Color0);
                 DG.Draw2D(logoImage, 93, 001, 22, 30, cX - 081 + dA * 081, cY + 027, Color0);
-                DG.Draw2D(logoImage, 116, 001, 22, 30, cX - 056 + dA * 056, cY + 027, Color0);
+                DG.Draw2D(logoImage, 116, 001, 22, 30, cX - 058 + dA * 058, cY + 027, Color0);
                 DG.Draw2D(logoImage, 139, 47, 68, 68, cX - 012 + dA * 012, cY + 023, 22, 22, Color0);
                 DG.Draw2D(logoImage, 208, 47, 68, 68, cX + 057 - dA * 057, cY + 023, 22, 22, Color0);
                 DG.Draw2D(logoImage, 277, 47, 68, 68, cX + 126 - dA * 126, cY + 023, 22, 22, Color0);
