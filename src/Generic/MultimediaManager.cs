@@ -14,13 +14,13 @@ namespace Zenvatro.Generic
     {
         public static bool DebugMode { get; set; }
 
-        const int Color0 = -1;
+        const int White = -1;
 
         static int cX = 320;
         static int cY = 240;
         /// <summary>
-        /// Load_Calc must capture the original BeginingAction before line 261 overwrites it; that
-        /// action runs when the logo finishes.
+        /// Load_Calc must capture the original BeginingAction before it is replaced by Initialize;
+        /// that action runs when the logo finishes.
         /// </summary>
         public static void SetMultimediaParameter(this InitializeParameters param)
         {
@@ -71,7 +71,7 @@ namespace Zenvatro.Generic
                     cnt++;
                     // Parallel.Invoke blocks until all three actions finish. Each one adds 1, so
                     // the counter goes from 71 to 74, and the next frame continues past the check
-                    // on line 298. The third action only advances the counter.
+                    // cnt < 74. The third action only advances the counter.
                     Parallel.Invoke(() => { GR.Load(); Interlocked.Increment(ref cnt); }, () => { SE.Load(); Interlocked.Increment(ref cnt); }, () => { Interlocked.Increment(ref cnt); });
                     DI.EnableEndKey = false;
                     return;
@@ -79,9 +79,8 @@ namespace Zenvatro.Generic
                 else if (cnt < 74) return;
                 DI.EnableEndKey = true;
                 cnt++;
-                // The logo resources are disposed only once, because startAction replaces nothing
-                // here and frames past 160 rerun this branch. startAction is expected to switch
-                // CalcAction away.
+                // Frames past 160 rerun this branch, disposing the logo and calling startAction
+                // again, so startAction is expected to switch Core.Calc away.
                 if (cnt < 160) return;
                 logoImage.Dispose();
                 logoSound.Dispose();
@@ -89,7 +88,7 @@ namespace Zenvatro.Generic
             });
         }
 
-        static int cnt2 = 0;
+        static int spinnerCnt = 0;
         static void Load_Draw()
         {
             DG.Clear(unchecked((int)0xFF000000));
@@ -101,16 +100,16 @@ namespace Zenvatro.Generic
                 // Quadratic ease: dA is 1 at frame 10 and 0 at frame 40, so pieces slide in fast
                 // and settle at the centre.
                 float dA = (cnt - 40) * (cnt - 40) / 900f;
-                DG.Draw2D(logoImage, 1, 093, 22, 22, cX - 173 + dA * 173, cY + 023, Color0);
-                DG.Draw2D(logoImage, 24, 070, 22, 22, cX - 150 + dA * 150, cY + 023, Color0);
-                DG.Draw2D(logoImage, 47, 070, 22, 22, cX - 127 + dA * 127, cY + 023, Color0);
-                DG.Draw2D(logoImage, 70, 070, 22, 22, cX - 104 + dA * 104, cY + 023, Color0);
-                DG.Draw2D(logoImage, 93, 001, 22, 30, cX - 081 + dA * 081, cY + 027, Color0);
-                DG.Draw2D(logoImage, 116, 001, 22, 30, cX - 058 + dA * 058, cY + 027, Color0);
-                DG.Draw2D(logoImage, 139, 47, 68, 68, cX - 012 + dA * 012, cY + 023, 22, 22, Color0);
-                DG.Draw2D(logoImage, 208, 47, 68, 68, cX + 057 - dA * 057, cY + 023, 22, 22, Color0);
-                DG.Draw2D(logoImage, 277, 47, 68, 68, cX + 126 - dA * 126, cY + 023, 22, 22, Color0);
-                DG.Draw2D(logoImage, 346, 093, 22, 22, cX + 172 - dA * 172, cY + 023, Color0);
+                DG.Draw2D(logoImage, 1, 093, 22, 22, cX - 173 + dA * 173, cY + 023, White);
+                DG.Draw2D(logoImage, 24, 070, 22, 22, cX - 150 + dA * 150, cY + 023, White);
+                DG.Draw2D(logoImage, 47, 070, 22, 22, cX - 127 + dA * 127, cY + 023, White);
+                DG.Draw2D(logoImage, 70, 070, 22, 22, cX - 104 + dA * 104, cY + 023, White);
+                DG.Draw2D(logoImage, 93, 001, 22, 30, cX - 081 + dA * 081, cY + 027, White);
+                DG.Draw2D(logoImage, 116, 001, 22, 30, cX - 058 + dA * 058, cY + 027, White);
+                DG.Draw2D(logoImage, 139, 47, 68, 68, cX - 012 + dA * 012, cY + 023, 22, 22, White);
+                DG.Draw2D(logoImage, 208, 47, 68, 68, cX + 057 - dA * 057, cY + 023, 22, 22, White);
+                DG.Draw2D(logoImage, 277, 47, 68, 68, cX + 126 - dA * 126, cY + 023, 22, 22, White);
+                DG.Draw2D(logoImage, 346, 093, 22, 22, cX + 172 - dA * 172, cY + 023, White);
             }
             else if (cnt < 70)
             {
@@ -118,28 +117,28 @@ namespace Zenvatro.Generic
                 // Scale goes from 22/68 at frame 40, matching the 22-pixel tiles drawn before, to
                 // 1 at frame 70.
                 double dB = (68d - 46d * (cnt - 70) * (cnt - 70) / 900d) / 68d;
-                DG.Draw2D(logoImage, 001, 001, 22, 22, cX - 173, cY - 046 + dA * 069, Color0);
-                DG.Draw2D(logoImage, 001, 024, 22, 22, cX - 173, cY - 023 + dA * 046, Color0);
-                DG.Draw2D(logoImage, 001, 047, 22, 22, cX - 173, cY + 000 + dA * 023, Color0);
-                DG.Draw2D(logoImage, 001, 070, 22, 22, cX - 173, cY + 023, Color0);
-                DG.Draw2D(logoImage, 001, 093, 22, 22, cX - 173, cY + 046 - dA * 023, Color0);
-                DG.Draw2D(logoImage, 024, 070, 22, 22, cX - 150, cY + 023, Color0);
-                DG.Draw2D(logoImage, 047, 001, 22, 22, cX - 127, cY - 046 + dA * 069, Color0);
-                DG.Draw2D(logoImage, 047, 024, 22, 22, cX - 127, cY - 023 + dA * 046, Color0);
-                DG.Draw2D(logoImage, 047, 047, 22, 22, cX - 127, cY + 000 + dA * 023, Color0);
-                DG.Draw2D(logoImage, 047, 070, 22, 22, cX - 127, cY + 023, Color0);
-                DG.Draw2D(logoImage, 070, 070, 22, 22, cX - 104, cY + 023, Color0);
-                DG.Draw2D(logoImage, 093, 001, 22, 30, cX - 081, cY - 42 + dA * 069, Color0);
-                DG.Draw2D(logoImage, 116, 001, 22, 30, cX - 058, cY - 42 + dA * 069, Color0);
-                DG.Draw2D(logoImage, 139, 47, 68, 68, cX - 012, cY + 023, (float)dB, 0, Color0);
-                DG.Draw2D(logoImage, 208, 47, 68, 68, cX + 057, cY + 023, (float)dB, 0, Color0);
-                DG.Draw2D(logoImage, 277, 47, 68, 68, cX + 126, cY + 023, (float)dB, 0, Color0);
-                DG.Draw2D(logoImage, 346, 93, 22, 22, cX + 172, cY + 046 - dA * 023, Color0);
+                DG.Draw2D(logoImage, 001, 001, 22, 22, cX - 173, cY - 046 + dA * 069, White);
+                DG.Draw2D(logoImage, 001, 024, 22, 22, cX - 173, cY - 023 + dA * 046, White);
+                DG.Draw2D(logoImage, 001, 047, 22, 22, cX - 173, cY + 000 + dA * 023, White);
+                DG.Draw2D(logoImage, 001, 070, 22, 22, cX - 173, cY + 023, White);
+                DG.Draw2D(logoImage, 001, 093, 22, 22, cX - 173, cY + 046 - dA * 023, White);
+                DG.Draw2D(logoImage, 024, 070, 22, 22, cX - 150, cY + 023, White);
+                DG.Draw2D(logoImage, 047, 001, 22, 22, cX - 127, cY - 046 + dA * 069, White);
+                DG.Draw2D(logoImage, 047, 024, 22, 22, cX - 127, cY - 023 + dA * 046, White);
+                DG.Draw2D(logoImage, 047, 047, 22, 22, cX - 127, cY + 000 + dA * 023, White);
+                DG.Draw2D(logoImage, 047, 070, 22, 22, cX - 127, cY + 023, White);
+                DG.Draw2D(logoImage, 070, 070, 22, 22, cX - 104, cY + 023, White);
+                DG.Draw2D(logoImage, 093, 001, 22, 30, cX - 081, cY - 42 + dA * 069, White);
+                DG.Draw2D(logoImage, 116, 001, 22, 30, cX - 058, cY - 42 + dA * 069, White);
+                DG.Draw2D(logoImage, 139, 47, 68, 68, cX - 012, cY + 023, (float)dB, 0, White);
+                DG.Draw2D(logoImage, 208, 47, 68, 68, cX + 057, cY + 023, (float)dB, 0, White);
+                DG.Draw2D(logoImage, 277, 47, 68, 68, cX + 126, cY + 023, (float)dB, 0, White);
+                DG.Draw2D(logoImage, 346, 93, 22, 22, cX + 172, cY + 046 - dA * 023, White);
             }
-            else if (cnt < 85) DG.Draw2D(logoImage, 0, 0, 368, 116, cX - 1, cY, Color0);
+            else if (cnt < 85) DG.Draw2D(logoImage, 0, 0, 368, 116, cX - 1, cY, White);
             else if (cnt < 136)
             {
-                DG.Draw2D(logoImage, 0, 0, 368, 116, cX - 1, cY, Color0);
+                DG.Draw2D(logoImage, 0, 0, 368, 116, cX - 1, cY, White);
                 // The black overlay's alpha is cnt * 5 - 425, which is 0 at frame 85 and 250 at
                 // frame 135, so the logo fades out.
                 DG.DrawS(DG.ARGB((byte)(cnt * 5 - 425), 0), 0, 0, cX * 2, cY * 2);
@@ -148,11 +147,11 @@ namespace Zenvatro.Generic
             {
                 // The spinner shows only while loading. Its frame image is chosen by cnt - 70, and
                 // its angle advances 2 degrees per frame.
-                cnt2 = (cnt2 + 1) % 360;
-                DG.Draw2D(logoImage, 121 + (cnt - 70) * 40, 116, 38, 38, cX * 2 - 140, cY * 2 - 36, (float)(Math.PI / 180 * (cnt2 * 2)), Color0);
+                spinnerCnt = (spinnerCnt + 1) % 360;
+                DG.Draw2D(logoImage, 121 + (cnt - 70) * 40, 116, 38, 38, cX * 2 - 140, cY * 2 - 36, (float)(Math.PI / 180 * (spinnerCnt * 2)), White);
                 // Alpha is cos * 112 + 112, which stays within 0 to 224 and so fits in a byte.
                 DG.DrawS(logoImage, 0, 115, 120, 24, cX * 2 - 140, cY * 2 - 48,
-                    DG.ARGB((byte)((int)(Math.Cos((Math.PI / 180) * (cnt2 * 8)) * 112) + 112)));
+                    DG.ARGB((byte)((int)(Math.Cos((Math.PI / 180) * (spinnerCnt * 8)) * 112) + 112)));
             }
         }
     }
