@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using System.Linq.Expressions;
 using System.Runtime.InteropServices;
 using Zenvatro.DXManager;
 
@@ -124,7 +123,6 @@ namespace Zenvatro
                 // Frames 0, 3, 6 ... 27 of each 30 (10 frames) add 16 and the other 20 add 17: 160
                 // + 340 = 500 ms per 30 frames.
                 Core.nextframe += 16;
-                return;
             }
             else
             {
@@ -138,7 +136,6 @@ namespace Zenvatro
                     return;
                 }
                 Core.nextframe += 17;
-                return;
             }
         }
 
@@ -153,13 +150,13 @@ namespace Zenvatro
                 return;
             }
             Core.FormCreate(param);
-            Core.wWidth = (int)param.Width;
-            Core.wHeight = (int)param.Height;
+            Core.wWidth = param.Width;
+            Core.wHeight = param.Height;
             if (Core.endFlag)
             {
                 return;
             }
-            DG.Initialize(Core.frm, !param.Windowed, (int)param.Width, (int)param.Height, param.DirectXSyncro);
+            DG.Initialize(Core.frm, !param.Windowed, param.Width, param.Height, param.DirectXSyncro);
             if (Core.endFlag)
             {
                 return;
@@ -221,7 +218,7 @@ namespace Zenvatro
             }
             Core.frm.ResumeLayout(false);
             // Set after the layout resumes, so that font auto-scaling does not change the client size.
-            Core.frm.ClientSize = new Size((int)param.Width, (int)param.Height);
+            Core.frm.ClientSize = new Size(param.Width, param.Height);
             // The window is shown and pumped before DG.Initialize, so the device is created on a
             // visible window.
             Core.frm.Show();
@@ -260,7 +257,7 @@ namespace Zenvatro
         {
             // Only a user close before EndFlag is set gets cancelled and handed to the closing
             // callback. System shutdowns and closes after EndFlag go through.
-            if (!(Core.endFlag || e.CloseReason != CloseReason.UserClosing))
+            if (!Core.endFlag && e.CloseReason == CloseReason.UserClosing)
             {
                 e.Cancel = true;
                 Core.closing();

@@ -29,7 +29,7 @@ namespace Zenvatro
             // the window open, because the close is always cancelled.
             this._closing = delegate()
             {
-                Zenvatro.Core.EndFlag = true;
+                Core.EndFlag = true;
             };
             this._active = delegate()
             {

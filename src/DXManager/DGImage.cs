@@ -95,7 +95,7 @@ namespace Zenvatro.DXManager
 			d.AddString(
 				Source.ToString(),
 				_font,
-				(Int32)_style,
+				_style,
 				ftsize,
 				point,
 				new StringFormat()
@@ -204,7 +204,7 @@ namespace Zenvatro.DXManager
 			a.AddString(
 				"Ｏ",
 				_font,
-				(Int32)_style,
+				_style,
 				100,
 				new PointF(0, 0),
 				new StringFormat()
@@ -212,7 +212,7 @@ namespace Zenvatro.DXManager
 			a.AddString(
 				"＾",
 				_font,
-				(Int32)_style,
+				_style,
 				100,
 				new PointF(0, 0),
 				new StringFormat()
@@ -220,7 +220,7 @@ namespace Zenvatro.DXManager
 			a.AddString(
 				"ｊ",
 				_font,
-				(Int32)_style,
+				_style,
 				100,
 				new PointF(0, 0),
 				new StringFormat()
@@ -228,7 +228,7 @@ namespace Zenvatro.DXManager
 			a.AddString(
 				"幸",
 				_font,
-				(Int32)_style,
+				_style,
 				100,
 				new PointF(0, 0),
 				new StringFormat()

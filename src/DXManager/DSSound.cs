@@ -111,7 +111,7 @@ namespace Zenvatro.DXManager {
         /// Dispose this object.
         /// </summary>
         public void Dispose() {
-            if ((object)se == null) return;
+            if (se == null) return;
             try { se.Stop(); } catch { }
             se.Dispose();
         }

@@ -132,7 +132,7 @@ namespace Zenvatro.DXManager
             {
                 Single s = toHeight / (Single)fromHeight;
                 this.Scale(s, s);
-                XOffset = (Single)(toWidth - fromWidth * s) / 2;
+                XOffset = (toWidth - fromWidth * s) / 2;
                 this.Translate(XOffset, 0);
                 YOffset = 0;
                 return;
@@ -141,7 +141,7 @@ namespace Zenvatro.DXManager
             {
                 Single s = toWidth / (Single)fromWidth;
                 this.Scale(s, s);
-                YOffset = (Single)(toHeight - fromHeight * s) / 2;
+                YOffset = (toHeight - fromHeight * s) / 2;
                 this.Translate(0, YOffset);
                 XOffset = 0;
                 return;
@@ -201,11 +201,7 @@ namespace Zenvatro.DXManager
             if (!(obj is Matrix3))
                 return false;
 
-            Matrix3 matrix33 = (Matrix3)obj;
-            if (!ReferenceEquals(matrix33, null))
-                return this.Equals(matrix33);
-
-            return false;
+            return this.Equals((Matrix3)obj);
         }
 
         /// <summary>
@@ -213,7 +209,7 @@ namespace Zenvatro.DXManager
         /// </summary>
         public Boolean Equals(Matrix3 obj)
         {
-            return (!ReferenceEquals(obj, null)) && this.R1C1 == obj.R1C1 && this.R1C2 == obj.R1C2 && this.R2C1 == obj.R2C1 && this.R2C2 == obj.R2C2 && this.R3C1 == obj.R3C1 && this.R3C2 == obj.R3C2;
+            return this.R1C1 == obj.R1C1 && this.R1C2 == obj.R1C2 && this.R2C1 == obj.R2C1 && this.R2C2 == obj.R2C2 && this.R3C1 == obj.R3C1 && this.R3C2 == obj.R3C2;
         }
 
         /// <summary>

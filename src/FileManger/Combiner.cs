@@ -133,7 +133,7 @@ namespace Zenvatro.FileManger
                 if(!File.Exists(item.InnerPath))
                 using (FileStream fs = File.OpenWrite(item.InnerPath))
                 using (var pStream = item.GetStream())
-                    (pStream).CopyTo(fs);
+                    pStream.CopyTo(fs);
                 progress(++prg);
             }
         }
@@ -169,7 +169,7 @@ namespace Zenvatro.FileManger
                 if(!File.Exists(item.InnerPath))
                 using (FileStream fs = File.OpenWrite(item.InnerPath))
                 using (var pStream = item.GetStream())
-                    (pStream).CopyTo(fs);
+                    pStream.CopyTo(fs);
                 progress(++prg);
             }
         }

@@ -49,7 +49,7 @@ namespace Zenvatro.FileManger
                     if(_write!=null)
                     _write.Close();
                     if (MessageBox.Show("ファイル\"" + path + "\"に正常に書き込むことができませんでした。\n" +
-                        "ディスクがいっぱいでないか、ファイルが読み取り専用でないか確認して下さい。", Zenvatro.Core.GameTitle,
+                        "ディスクがいっぱいでないか、ファイルが読み取り専用でないか確認して下さい。", Core.GameTitle,
                         MessageBoxButtons.RetryCancel, MessageBoxIcon.Warning) == DialogResult.Retry) continue;
                 }
                 break;

@@ -60,7 +60,6 @@ namespace Zenvatro.FileManger
         public override void Flush()
         {
             _base.Flush();
-            return;
         }
         /// <summary>
         /// 現在のストリームの長さをバイト単位で取得します。
@@ -109,7 +108,6 @@ namespace Zenvatro.FileManger
         {
             // Changes only the window's length; the base stream is not resized.
             _length = value;
-            return;
         }
         /// <summary>
         /// 基になるストリームからバイトのブロックを読み取り、そのデータを指定したバッファに書き込みます。
@@ -143,7 +141,6 @@ namespace Zenvatro.FileManger
             int tmp = ((_base.Position + count) < (_begin + _length)) ? count : (int)(((_begin + _length) - _base.Position));
             _base.Write(buffer, offset, tmp);
             _position += tmp;
-            return;
         }
         /// <summary>
         /// ストリーム内の 1 バイトを読み取り、その位置を 1 バイト進めます。
@@ -170,7 +167,6 @@ namespace Zenvatro.FileManger
             // Unlike Write, a single byte written at the end grows the window's length to cover
             // it.
             if (_base.Position > (_begin + _length)) _length = _base.Position - _begin;
-            return;
         }
         /// <summary>
         /// 位置を再取得します。

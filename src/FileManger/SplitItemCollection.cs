@@ -28,7 +28,6 @@ namespace Zenvatro.FileManger
             _position = BeginPosition;
             _length = Length;
             _index = Index;
-            return;
         }
         /// <summary>
         /// この要素へアクセスするためのストリームを返します。
@@ -173,7 +172,6 @@ namespace Zenvatro.FileManger
             // Set last: if the header is bad and the constructor throws, the stream is not closed
             // by this object.
             _auto = DisposeTogether;
-            return;
         }
         /// <summary>
         /// μGCL.SplitItemCollectionクラスのインスタンスを初期化します。このインスタンスはファイルが破棄されるとき、ファイルストリームも自動的に破棄します。
@@ -238,7 +236,6 @@ namespace Zenvatro.FileManger
             set
             {
                 _auto = value;
-                return;
             }
         }
         public void Dispose()
@@ -246,7 +243,6 @@ namespace Zenvatro.FileManger
             // Closes the base stream only when DisposeTogether is true. The entries' windows
             // become unusable after that.
             if (_auto && _stream != null) _stream.Close();
-            return;
         }
         private static string ReadString(BinaryReader _read)
         {
