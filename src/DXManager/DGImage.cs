@@ -81,7 +81,7 @@ namespace Zenvatro.DXManager
 		{
 			// Text is drawn at twice the requested size and iH/iW are divided by FontRaito (2)
 			// afterwards, so a size of 16 gives a 32-wide bitmap reported as 16 wide.
-			Int32 size2 = size * 2;
+			Int32 size2 = size * FontRaito;
 			// Height is 1.2 times the doubled size, rounded up and kept even; size 16 gives
 			// ceil(16 * 1.2) * 2 = 40 pixels.
 			Int32 height = (Int32)Math.Ceiling((size2 / 2.0) * 1.2f) * 2;
