@@ -142,17 +142,7 @@ namespace Zenvatro.DXManager
 				BitmapData bitmapData = Source.LockBits(new Rectangle(0, 0, Source.Width, Source.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
 
 				SharpDX.Direct3D9.Texture tex = new SharpDX.Direct3D9.Texture(DGImage.dev, Source.Width, Source.Height, 1, SharpDX.Direct3D9.Usage.None, SharpDX.Direct3D9.Format.A8R8G8B8, SharpDX.Direct3D9.Pool.Managed);
-				SharpDX.DataStream ds;
-				SharpDX.DataRectangle rect = tex.LockRectangle(0, SharpDX.Direct3D9.LockFlags.Discard, out ds);
-				// Each row is written at its own texture row pitch, which may be wider than the
-				// bitmap stride.
-				for (int y = 0; y < bitmapData.Height; y++)
-				{
-					ds.Position = (long)y * rect.Pitch;
-					ds.WriteRange(bitmapData.Scan0 + y * bitmapData.Stride, bitmapData.Stride);
-				}
-				ds.Dispose();
-				tex.UnlockRectangle(0);
+				WriteRows(tex, bitmapData);
 				Source.UnlockBits(bitmapData);
 				return tex;
 			}
@@ -176,18 +166,27 @@ namespace Zenvatro.DXManager
 						C[i + 2] = byte.MaxValue;
 					}
 				}
-				SharpDX.DataStream ds;
-				SharpDX.DataRectangle rect = tex.LockRectangle(0, SharpDX.Direct3D9.LockFlags.Discard, out ds);
-				for (int y = 0; y < bmpdata.Height; y++)
-				{
-					ds.Position = (long)y * rect.Pitch;
-					ds.WriteRange(bmpdata.Scan0 + y * bmpdata.Stride, bmpdata.Stride);
-				}
-				ds.Dispose();
-				tex.UnlockRectangle(0);
+				WriteRows(tex, bmpdata);
 				Source.UnlockBits(bmpdata);
 				return tex;
 			}
+		}
+
+		/// <summary>
+		/// Writes each bitmap row at its own texture row pitch, which may be wider than the bitmap
+		/// stride, and unlocks the texture.
+		/// </summary>
+		private static void WriteRows(SharpDX.Direct3D9.Texture tex, BitmapData data)
+		{
+			SharpDX.DataStream ds;
+			SharpDX.DataRectangle rect = tex.LockRectangle(0, SharpDX.Direct3D9.LockFlags.Discard, out ds);
+			for (int y = 0; y < data.Height; y++)
+			{
+				ds.Position = (long)y * rect.Pitch;
+				ds.WriteRange(data.Scan0 + y * data.Stride, data.Stride);
+			}
+			ds.Dispose();
+			tex.UnlockRectangle(0);
 		}
 
 		/// <summary>
